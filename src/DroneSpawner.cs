@@ -1,0 +1,62 @@
+using Godot;
+
+public class DroneSpawner : Spawner
+{
+
+  public override void _Ready(){
+    Init(20f);
+    spawnee = GD.Load<PackedScene>("res://scenes/Enemy/Drone/EnemyDrone.tscn");
+  }
+
+  /// <summary>
+  /// Waits until every drone is gone before spawning a new group, and otherwise checks again in 5
+  /// seconds.
+  /// </summary>
+  public override void _on_Timer_timeout(){
+
+    if(spawnHolder.GetChildCount() < 1){ //no drones yet
+      //spawn two drone with random y coord and connecting x coord
+      int spawnThisManyRockets = Mathf.Min(Spawner.RAND(4,100,0.1f),2); //limit to 2 rockets per spawn interval
+			//down side, life becomes harder for player
+			if(GD.Randf() < 0.2f){
+				spawnThisManyRockets+=1;
+			}
+
+			void spawnRockets(int times){//spans *times rockets
+				EnemyDrone.YPOS = new float[times];
+				EnemyDrone.YPOS[0] = RandY();
+				// The spacing retry only runs for exactly two drones, so with three the third
+				// position is left at its default.
+				if(EnemyDrone.YPOS.Length == 2){
+					// After 20 tries the last draw is kept even if it is closer than 2.5.
+					for(int i=0; i<20; i++){ //limit to twenty attempts
+						EnemyDrone.YPOS[1] = RandY();
+						if(Mathf.Abs(EnemyDrone.YPOS[1] - EnemyDrone.YPOS[0]) >= 2.5f){
+							break;
+						}
+					}
+				}
+				for(int i=0; i<times; i++){
+					var drone = spawnee.Instance<EnemyDrone>();
+					spawnHolder.AddChild(drone);
+				}
+			}
+
+			spawnRockets(spawnThisManyRockets);
+
+      timer.WaitTime = 7.0f + GD.Randf()*7.0f;
+    }else {
+      timer.WaitTime = 5.0f;
+    }
+
+  }
+	float RandY(){
+		// The height is drawn from 2 up to 16.
+		return GD.Randf()*14.0f + 2.0f;
+	}
+	public override void clearChildren(){
+		timer.WaitTime = 5 + GD.Randf()*5f; //wait 5-10 seconds after drone exit before spawning
+		base.clearChildren();
+	}
+
+}
