@@ -38,7 +38,7 @@ public class GenericJetpack : Jetpack {
 
     public override void PresentationalLayer()
     {
-        playerRigAnimationPlayer.setCurrentTrack( (playerParent.VPOS > 0 ) ? ((MOUSE_PRESSED) ? PlayerAnimationPlayer.Track.FlyUp : PlayerAnimationPlayer.Track.FlyDown) : PlayerAnimationPlayer.Track.Stand );
+        playerRigAnimationPlayer.setCurrentTrack( (playerParent.VPOS > 0 ) ? ((MOUSE_PRESSED) ? PlayerAnimationPlayer.Track.Rising : PlayerAnimationPlayer.Track.Falling) : PlayerAnimationPlayer.Track.RunLoop );
         playerRigAnimationPlayer.PlaybackDefaultBlendTime = 0.25f;
 
         ExtraAnim();

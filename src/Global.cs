@@ -7,7 +7,7 @@ public class Global : Node
     /// Builds a dimmed modal confirm; the popup and its backdrop free themselves on hide, and
     /// "confirmed" calls obj_method on obj with the optional args bound.
     /// </summary>
-    public static void confirmPopup(string dialogText,Vector2 size, Node obj,string obj_method, object[] obj_method_args = null){
+    public static void confirmPopup(string dialogText,Vector2 size, Node obj,string obj_method, params object[] obj_method_args){
         var bgGrey = new Godot.ColorRect();
         obj.AddChild(bgGrey);
         bgGrey.RectGlobalPosition = Vector2.Zero;

@@ -19,7 +19,7 @@ public class LaserJetpack : GenericJetpack {
 
     public override void PresentationalLayer()
     {
-        playerRigAnimationPlayer.setCurrentTrack( (playerParent.VPOS > 0 ) ? ((MOUSE_PRESSED) ? PlayerAnimationPlayer.Track.FlyUp : PlayerAnimationPlayer.Track.FlyDown) : PlayerAnimationPlayer.Track.Stand );
+        playerRigAnimationPlayer.setCurrentTrack( (playerParent.VPOS > 0 ) ? ((MOUSE_PRESSED) ? PlayerAnimationPlayer.Track.Rising : PlayerAnimationPlayer.Track.Falling) : PlayerAnimationPlayer.Track.RunLoop );
         playerRigAnimationPlayer.PlaybackDefaultBlendTime = 0.25f;
 
         finRot = Mathf.Lerp (finRot, (MOUSE_PRESSED)?0.75f:0f, 0.35f);

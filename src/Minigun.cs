@@ -21,7 +21,7 @@ public class Minigun : GenericJetpack {
     }
     public override void PresentationalLayer()
     {
-        playerRigAnimationPlayer.setCurrentTrack( (playerParent.VPOS > 0 ) ? ((MOUSE_PRESSED) ? PlayerAnimationPlayer.Track.FlyUp : PlayerAnimationPlayer.Track.FlyDown) : PlayerAnimationPlayer.Track.Stand );
+        playerRigAnimationPlayer.setCurrentTrack( (playerParent.VPOS > 0 ) ? ((MOUSE_PRESSED) ? PlayerAnimationPlayer.Track.Rising : PlayerAnimationPlayer.Track.Falling) : PlayerAnimationPlayer.Track.RunLoop );
         playerRigAnimationPlayer.PlaybackDefaultBlendTime = 0.25f;
 
         spinSpeed = Mathf.Lerp(spinSpeed, (MOUSE_PRESSED)?0.3f:0f, 0.1f);

@@ -167,7 +167,7 @@ public abstract class Shop : Panel {
         }
     }
 
-    protected void on_itemPressed(string name, int price) {
+    protected void on_itemPressed(string name, int price = 0) {
         if ( price <= 0 ) { // already can be equipped
             equip(name);
             foreach(ShopItem si in itemList.GetChildren()) si.updateAvailability(name);

@@ -1,0 +1,39 @@
+// Stand-in for the game's Android AdMob plugin, which registers the engine singleton "GodotAdMob".
+// There is no ad service: a load answers at once with its loaded signal, and showing a loaded
+// rewarded video plays nothing but emits what a watched video would, then uses the video up.
+using Godot;
+
+public class GodotAdMob : Godot.Object
+{
+    bool interstitialLoaded, rewardedLoaded, bannerLoaded;
+
+    public void initWithContentRating(bool isReal, ulong instanceId, bool childDirected, bool isPersonalized, string maxAdContentRating) { }
+
+    public void loadBanner(string id, bool isOnTop) { bannerLoaded = true; EmitSignal("on_admob_ad_loaded"); }
+    public void showBanner() { }
+    public void hideBanner() { }
+    public void resize() { }
+    public float getBannerWidth() => bannerLoaded ? 320f : 0f;
+    public float getBannerHeight() => bannerLoaded ? 50f : 0f;
+
+    public void loadInterstitial(string id) { interstitialLoaded = true; EmitSignal("on_interstitial_loaded"); }
+
+    public void showInterstitial()
+    {
+        if (!interstitialLoaded) return;
+        interstitialLoaded = false;
+        EmitSignal("on_interstitial_close");
+    }
+
+    public void loadRewardedVideo(string id) { rewardedLoaded = true; EmitSignal("on_rewarded_video_ad_loaded"); }
+
+    public void showRewardedVideo()
+    {
+        if (!rewardedLoaded) return;
+        rewardedLoaded = false;
+        EmitSignal("on_rewarded_video_ad_opened");
+        EmitSignal("on_rewarded_video_started");
+        EmitSignal("on_rewarded", "coins", 1);
+        EmitSignal("on_rewarded_video_ad_closed");
+    }
+}
