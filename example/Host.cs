@@ -10,6 +10,7 @@ using Godot;
 public class Host
 {
     public const string MainScene = "res://scenes/Main/Main.tscn";
+    public const string PlayerScene = "res://scenes/Player/player.tscn";
     public const float Delta = 1f / 60;
     public readonly SceneTree Tree = new SceneTree();
     public bool Closed { get; private set; }
@@ -20,6 +21,7 @@ public class Host
     {
         var host = new Host();
         PackedScene.Register(MainScene, BuildMain);
+        PackedScene.Register(PlayerScene, BuildPlayer);
         for (int i = 1; i <= 3; i++)
         {
             int coins = 4 * i;
@@ -37,7 +39,10 @@ public class Host
         var game = new Game { Name = "Main" };
         var holder = game.GetNode<Spatial>("PlayerHolder");
         holder.GetNode<playerUI>("UI").GetNode<TextureButton>("PauseButton").ToggleMode = true;
+        holder.GetNode<Label>("UI/Count/CoinCount").Text = "0";
+        holder.GetNode<Label>("UI/Count/MeterCount").Text = "0m";
         AddSettings(holder.GetNode<Control>("UI/PauseMenu")).GetNode<Button>("ExitToMenu");
+        holder.AddChild(ResourceLoader.Load<PackedScene>(PlayerScene).Instance());
 
         var start = game.GetNode<StartingUI>("StartingUI");
         var pressAnywhere = start.GetNode<Button>("UI/Title/PressAnywhere");
@@ -60,6 +65,14 @@ public class Host
         pressAnywhere.Connect("pressed", start, "deInit");
         pressAnywhere.Connect("pressed", game, "setPause");
         return game;
+    }
+
+    /// <summary>The player scene holds its shield hidden until a crate gives it.</summary>
+    static Node BuildPlayer()
+    {
+        var player = new Player { Name = "Player" };
+        player.GetNode<Spatial>("Shield").Visible = false;
+        return player;
     }
 
     static void AddShop(Shop shop) => shop.GetNode<ScrollTouch>("ScrollContainer").GetNode<VBoxContainer>("ItemList");
@@ -141,8 +154,11 @@ public class Host
         if (node is CanvasItem c) parts.Add(c.Visible ? "visible" : "hidden");
         if (node is Spatial s) parts.Add(s.Visible ? "visible" : "hidden");
         if (node is Label l) parts.Add($"text \"{l.Text}\"");
-        if (node is Button b) parts.Add($"text \"{b.Text}\"" + (b.Disabled ? " disabled" : ""));
+        if (node is Button b) parts.Add($"text \"{b.Text}\"");
+        if (node is BaseButton bb && bb.Pressed) parts.Add("pressed");
+        if (node is BaseButton bd && bd.Disabled) parts.Add("disabled");
         if (node is Spatial sp) parts.Add("translation " + GD.Str(sp.Translation));
+        if (node is AnimationPlayer a) parts.Add($"animation \"{a.CurrentAnimation}\"");
         var children = node.GetChildren().Cast<Node>().Select(n => n.Name);
         return $"{path}: {string.Join(", ", parts)}; children: [{string.Join(", ", children)}]";
     }
