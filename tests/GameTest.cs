@@ -33,7 +33,9 @@ public abstract class GameTest : IDisposable
             Directory.CreateDirectory(UserDir);
             System.IO.File.WriteAllText(SavePath, saveFile);
         }
-        return host = Host.Start(adMob);
+        host = Host.Start(adMob);
+        Game.pauseFor(0); // a timed pause that an earlier test's run left in the game's static state
+        return host;
     }
 
     /// <summary>Taps the title screen, and the run begins.</summary>
