@@ -159,6 +159,8 @@ public class Host
         if (node is BaseButton bd && bd.Disabled) parts.Add("disabled");
         if (node is Spatial sp) parts.Add("translation " + GD.Str(sp.Translation));
         if (node is AnimationPlayer a) parts.Add($"animation \"{a.CurrentAnimation}\"");
+        if (node is AudioStreamPlayer p)
+            parts.Add($"{(!p.Playing ? "stopped" : p.StreamPaused ? "paused" : "playing")} {p.Stream?.ResourcePath} at {GD.Str(Math.Round(p.GetPlaybackPosition(), 2))}s");
         var children = node.GetChildren().Cast<Node>().Select(n => n.Name);
         return $"{path}: {string.Join(", ", parts)}; children: [{string.Join(", ", children)}]";
     }

@@ -111,8 +111,6 @@ public class RunTests : GameTest
         WaitFor(() => crewmate.Translation.x < 19, 2);
         Assert.True(crewmate.Translation.x < x);
 
-        Game.droneSpawner._on_Timer_timeout();
-        host.Frame();
         Assert.Equal("", animation.CurrentAnimation);
 
         Game.rocketSpawner._on_Timer_timeout();

@@ -16,6 +16,7 @@ namespace Godot
         public static int TargetFps { get; set; }
         public static int IterationsPerSecond { get; set; } = 60;
 
+        public static MainLoop GetMainLoop() => SceneTree.Current;
         public static bool HasSingleton(string name) => singletons.ContainsKey(name);
         public static Object GetSingleton(string name) => singletons.TryGetValue(name, out var o) ? o : null;
         /// <summary>The host's way to register what a platform plugin would.</summary>

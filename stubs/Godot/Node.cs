@@ -293,8 +293,13 @@ namespace Godot
             }
             Input.EndFrame();
             if (nextScene != null) SwitchScene();
-            foreach (var n in deleteQueue.ToList()) if (IsInstanceValid(n)) n.Free();
-            deleteQueue.Clear();
+            // What a leaving node's scripts queue meanwhile is freed in the same frame.
+            while (deleteQueue.Count > 0)
+            {
+                var n = deleteQueue[0];
+                deleteQueue.RemoveAt(0);
+                if (IsInstanceValid(n)) n.Free();
+            }
             if (!Quitting) return false;
             for (int i = Root.children.Count - 1; i >= 0; i--) Root.RemoveChild(Root.children[i]);
             return true;

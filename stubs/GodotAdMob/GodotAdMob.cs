@@ -1,6 +1,6 @@
 // Stand-in for the game's Android AdMob plugin, which registers the engine singleton "GodotAdMob".
 // There is no ad service: a load answers at once with its loaded signal, and showing a loaded
-// rewarded video plays nothing but emits what a watched video would, then uses the video up.
+// rewarded video uses the video up and, a frame later, emits what a watched video would.
 using Godot;
 
 public class GodotAdMob : Godot.Object
@@ -27,10 +27,16 @@ public class GodotAdMob : Godot.Object
 
     public void loadRewardedVideo(string id) { rewardedLoaded = true; EmitSignal("on_rewarded_video_ad_loaded"); }
 
+    /// <summary>The video "plays" until the next frame, then rewards.</summary>
     public void showRewardedVideo()
     {
         if (!rewardedLoaded) return;
         rewardedLoaded = false;
+        ((SceneTree)Engine.GetMainLoop()).CreateTimer(0).Connect("timeout", this, nameof(watched));
+    }
+
+    void watched()
+    {
         EmitSignal("on_rewarded_video_ad_opened");
         EmitSignal("on_rewarded_video_started");
         EmitSignal("on_rewarded", "coins", 1);
