@@ -30,6 +30,7 @@ public class Host
         if (adMob) Engine.RegisterSingleton("GodotAdMob", new GodotAdMob());
         host.Tree.Root.AddChild(new Global { Name = "Global" });
         host.Tree.ChangeScene(MainScene);
+        host.Frame(); // Godot has the main scene before its first frame: this frame only loads it
         host.Frame();
         return host;
     }
