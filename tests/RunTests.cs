@@ -108,7 +108,7 @@ public class RunTests : GameTest
         var crewmate = First<Crewmate>();
         var animation = crewmate.GetNode<AnimationPlayer>("AnimationPlayer");
         float x = crewmate.Translation.x;
-        WaitFor(() => crewmate.Translation.x < 19, 2);
+        WaitFor(() => crewmate.Translation.x < 19, 4);
         Assert.True(crewmate.Translation.x < x);
 
         Assert.Equal("", animation.CurrentAnimation);

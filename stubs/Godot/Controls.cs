@@ -40,7 +40,6 @@ namespace Godot
         }
 
         public void SetPosition(Vector2 position, bool keepMargins = false) => RectPosition = position;
-        public void SetSize(Vector2 size, bool keepMargins = false) => RectSize = size;
     }
 
     public class Label : Control
@@ -90,47 +89,34 @@ namespace Godot
     }
 
     public class Panel : Control { }
-    public class Container : Control { }
-    public class BoxContainer : Container { }
-    public class VBoxContainer : BoxContainer { }
+    public class VBoxContainer : Control { }
 
     public class TextureRect : Control
     {
         public Texture Texture { get; set; }
     }
 
-    public class ScrollContainer : Container
+    public class ScrollContainer : Control
     {
         public int ScrollVertical { get; set; }
-        public int ScrollHorizontal { get; set; }
     }
 
-    public class Popup : Control
+    /// <summary>Hidden until PopupCentered shows it; the host's confirm and cancel close it ("hide").</summary>
+    public class ConfirmationDialog : Control
     {
+        public string WindowTitle { get; set; } = "";
+        public string DialogText { get; set; } = "";
         public bool PopupExclusive { get; set; }
-        public Popup() { Visible = false; }
+        public bool Resizable { get; set; }
+        public ConfirmationDialog() { Visible = false; }
 
         public void PopupCentered(Vector2 size = default)
         {
             if (size != Vector2.Zero) RectSize = size;
             if (GetViewport() != null) RectPosition = (GetViewport().Size - RectSize) * 0.5f;
             Visible = true;
-            EmitSignal("about_to_show");
         }
     }
-
-    public class WindowDialog : Popup
-    {
-        public string WindowTitle { get; set; } = "";
-        public bool Resizable { get; set; }
-    }
-
-    public class AcceptDialog : WindowDialog
-    {
-        public string DialogText { get; set; } = "";
-    }
-
-    public class ConfirmationDialog : AcceptDialog { }
 
     /// <summary>Keeps the animation that plays and its position; no tracks are applied.</summary>
     public class AnimationPlayer : Node
@@ -145,7 +131,6 @@ namespace Godot
         public float CurrentAnimationPosition { get; private set; }
         public float PlaybackSpeed { get; set; } = 1;
         public float PlaybackDefaultBlendTime { get; set; }
-        public string AssignedAnimation => currentAnimation;
 
         public void Play(string name = "", float customBlend = -1, float customSpeed = 1, bool fromEnd = false)
         {
@@ -153,8 +138,6 @@ namespace Godot
             playing = currentAnimation != "";
         }
 
-        public void Stop(bool reset = true) { playing = false; if (reset) CurrentAnimationPosition = 0; }
-        public bool IsPlaying() => playing;
         public void Advance(float delta) { if (playing) CurrentAnimationPosition += delta * PlaybackSpeed; }
         public void Seek(float seconds, bool update = false) => CurrentAnimationPosition = seconds;
     }
@@ -167,8 +150,6 @@ namespace Godot
         public float VolumeDb { get; set; }
         public float PitchScale { get; set; } = 1;
         public bool StreamPaused { get; set; }
-        public bool Autoplay { get; set; }
-        public string Bus { get; set; } = "Master";
 
         bool playing;
         public bool Playing

@@ -14,7 +14,6 @@ namespace Godot
     {
         static readonly Dictionary<string, Object> singletons = new Dictionary<string, Object>();
         public static int TargetFps { get; set; }
-        public static int IterationsPerSecond { get; set; } = 60;
 
         public static MainLoop GetMainLoop() => SceneTree.Current;
         public static bool HasSingleton(string name) => singletons.ContainsKey(name);
@@ -62,7 +61,6 @@ namespace Godot
         public static void SetBusMute(int busIdx, bool enable) => mute[busIdx] = enable;
         public static bool IsBusMute(int busIdx) => mute.TryGetValue(busIdx, out var m) && m;
         public static void SetBusVolumeDb(int busIdx, float volumeDb) => volume[busIdx] = volumeDb;
-        public static float GetBusVolumeDb(int busIdx) => volume.TryGetValue(busIdx, out var v) ? v : 0;
     }
 
     public static class Input
@@ -85,19 +83,13 @@ namespace Godot
         public virtual bool IsPressed() => false;
     }
 
-    public class InputEventMouse : InputEvent
+    public class InputEventMouseButton : InputEvent
     {
-        public Vector2 Position { get; set; }
-    }
-
-    public class InputEventMouseButton : InputEventMouse
-    {
-        public int ButtonIndex { get; set; } = 1;
         public bool Pressed { get; set; }
         public override bool IsPressed() => Pressed;
     }
 
-    public class InputEventMouseMotion : InputEventMouse
+    public class InputEventMouseMotion : InputEvent
     {
         public Vector2 Relative { get; set; }
     }
@@ -143,14 +135,10 @@ namespace Godot
         }
 
         public void Close() { stream?.Dispose(); stream = null; }
-        public bool IsOpen() => stream != null;
     }
 
     public class JSONParseResult : Reference
     {
-        public Error Error { get; set; }
-        public string ErrorString { get; set; } = "";
-        public int ErrorLine { get; set; }
         public object Result { get; set; }
     }
 
@@ -164,9 +152,9 @@ namespace Godot
                 using var doc = JsonDocument.Parse(json);
                 return new JSONParseResult { Result = FromJson(doc.RootElement) };
             }
-            catch (JsonException e)
+            catch (JsonException)
             {
-                return new JSONParseResult { Error = Error.ParseError, ErrorString = e.Message, ErrorLine = (int)(e.LineNumber ?? 0) + 1 };
+                return new JSONParseResult();
             }
         }
 

@@ -7,27 +7,15 @@ namespace Godot
     public static class Mathf
     {
         public const float Pi = 3.14159265358979323846f;
-        public const float Tau = 2f * Pi;
-        public const float Inf = float.PositiveInfinity;
-        public const float NaN = float.NaN;
-        public const float Epsilon = 1e-06f;
 
         public static float Abs(float s) { return Math.Abs(s); }
         public static int Abs(int s) { return Math.Abs(s); }
         public static int Sign(float s) { return s < 0 ? -1 : (s > 0 ? 1 : 0); }
-        public static int Sign(int s) { return Math.Sign(s); }
         public static float Sin(float s) { return (float)Math.Sin(s); }
         public static float Cos(float s) { return (float)Math.Cos(s); }
-        public static float Tan(float s) { return (float)Math.Tan(s); }
-        public static float Asin(float s) { return (float)Math.Asin(s); }
-        public static float Acos(float s) { return (float)Math.Acos(s); }
         public static float Atan(float s) { return (float)Math.Atan(s); }
         public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
         public static float Sqrt(float s) { return (float)Math.Sqrt(s); }
-        public static float Pow(float x, float y) { return (float)Math.Pow(x, y); }
-        public static float Floor(float s) { return (float)Math.Floor(s); }
-        public static float Ceil(float s) { return (float)Math.Ceiling(s); }
-        public static float Round(float s) { return (float)Math.Round(s); }
         public static float Min(float a, float b) { return a < b ? a : b; }
         public static int Min(int a, int b) { return a < b ? a : b; }
         public static float Max(float a, float b) { return a > b ? a : b; }
@@ -38,33 +26,6 @@ namespace Godot
         public static float MoveToward(float from, float to, float delta)
         {
             return Abs(to - from) <= delta ? to : from + Sign(to - from) * delta;
-        }
-        public static float Deg2Rad(float deg) { return deg * (Pi / 180f); }
-        public static float Rad2Deg(float rad) { return rad * (180f / Pi); }
-        public static bool IsZeroApprox(float s) { return Abs(s) < Epsilon; }
-        public static bool IsEqualApprox(float a, float b)
-        {
-            if (a == b) return true;
-            float tolerance = Epsilon * Abs(a);
-            if (tolerance < Epsilon) tolerance = Epsilon;
-            return Abs(a - b) < tolerance;
-        }
-        public static float Wrapf(float value, float min, float max)
-        {
-            float range = max - min;
-            return IsZeroApprox(range) ? min : value - range * Floor((value - min) / range);
-        }
-        public static float PosMod(float a, float b)
-        {
-            float c = a % b;
-            if ((c < 0 && b > 0) || (c > 0 && b < 0)) c += b;
-            return c;
-        }
-        public static int PosMod(int a, int b)
-        {
-            int c = a % b;
-            if ((c < 0 && b > 0) || (c > 0 && b < 0)) c += b;
-            return c;
         }
         internal static string Str(float f) { return f.ToString(CultureInfo.InvariantCulture); }
     }
@@ -78,7 +39,6 @@ namespace Godot
         public static Vector2 One { get { return new Vector2(1, 1); } }
 
         public float Length() { return Mathf.Sqrt(x * x + y * y); }
-        public float LengthSquared() { return x * x + y * y; }
 
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
@@ -111,14 +71,7 @@ namespace Godot
         public static Vector3 Forward { get { return new Vector3(0, 0, -1); } }
         public static Vector3 Back { get { return new Vector3(0, 0, 1); } }
 
-        public float this[int i]
-        {
-            get { switch (i) { case 0: return x; case 1: return y; case 2: return z; default: throw new IndexOutOfRangeException(); } }
-            set { switch (i) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; default: throw new IndexOutOfRangeException(); } }
-        }
-
         public float Length() { return Mathf.Sqrt(x * x + y * y + z * z); }
-        public float LengthSquared() { return x * x + y * y + z * z; }
         public Vector3 Normalized()
         {
             float l = Length();
@@ -127,12 +80,6 @@ namespace Godot
         public float Dot(Vector3 b) { return x * b.x + y * b.y + z * b.z; }
         public Vector3 Cross(Vector3 b) { return new Vector3(y * b.z - z * b.y, z * b.x - x * b.z, x * b.y - y * b.x); }
         public Vector3 Rotated(Vector3 axis, float phi) { return new Basis(axis, phi).Xform(this); }
-        public Vector3 Lerp(Vector3 to, float weight) { return this + (to - this) * weight; }
-        public float DistanceTo(Vector3 b) { return (b - this).Length(); }
-        public bool IsEqualApprox(Vector3 o)
-        {
-            return Mathf.IsEqualApprox(x, o.x) && Mathf.IsEqualApprox(y, o.y) && Mathf.IsEqualApprox(z, o.z);
-        }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
@@ -202,7 +149,6 @@ namespace Godot
         public Vector3 Row2 { get { return new Vector3(x.z, y.z, z.z); } }
 
         public Vector3 Xform(Vector3 v) { return x * v.x + y * v.y + z * v.z; }
-        public Vector3 XformInv(Vector3 v) { return new Vector3(x.Dot(v), y.Dot(v), z.Dot(v)); } // transpose: exact for orthonormal bases
 
         public static Basis operator *(Basis a, Basis b) { return new Basis(a.Xform(b.x), a.Xform(b.y), a.Xform(b.z)); }
         public static bool operator ==(Basis a, Basis b) { return a.Equals(b); }
@@ -225,18 +171,6 @@ namespace Godot
             Vector3 nz = (z - nx * nx.Dot(z) - ny * ny.Dot(z)).Normalized();
             return new Basis(nx, ny, nz);
         }
-        // Scales rows: diag(scale) * this (scaling in the parent's frame).
-        public Basis Scaled(Vector3 scale) { return new Basis(x * scale, y * scale, z * scale); }
-        public Basis Rotated(Vector3 axis, float phi) { return new Basis(axis, phi) * this; }
-
-        public Vector3 Scale
-        {
-            get
-            {
-                float sign = Determinant() < 0 ? -1 : 1;
-                return new Vector3(x.Length(), y.Length(), z.Length()) * sign;
-            }
-        }
 
         // YXZ Euler angles (as Godot 3's get_euler_yxz); m[r][c] is row r, column c.
         public Vector3 GetEuler()
@@ -256,7 +190,6 @@ namespace Godot
             return new Vector3(-Mathf.Pi * 0.5f, -Mathf.Atan2(m.y.x, m.x.x), 0);
         }
 
-        public bool IsEqualApprox(Basis o) { return x.IsEqualApprox(o.x) && y.IsEqualApprox(o.y) && z.IsEqualApprox(o.z); }
         public bool Equals(Basis o) { return x == o.x && y == o.y && z == o.z; }
         public override bool Equals(object obj) { return obj is Basis o && Equals(o); }
         public override int GetHashCode() { return HashCode.Combine(x, y, z); }
@@ -269,15 +202,10 @@ namespace Godot
         public Vector3 origin;
 
         public Transform(Basis basis, Vector3 origin) { this.basis = basis; this.origin = origin; }
-        public Transform(Vector3 column0, Vector3 column1, Vector3 column2, Vector3 origin)
-        {
-            basis = new Basis(column0, column1, column2); this.origin = origin;
-        }
 
         public static Transform Identity { get { return new Transform(Basis.Identity, Vector3.Zero); } }
 
         public Vector3 Xform(Vector3 v) { return basis.Xform(v) + origin; }
-        public Vector3 XformInv(Vector3 v) { return basis.XformInv(v - origin); } // orthonormal basis assumed, as Godot
 
         public static Transform operator *(Transform a, Transform b)
         {
@@ -291,19 +219,11 @@ namespace Godot
             Basis inv = basis.Inverse();
             return new Transform(inv, inv.Xform(-origin));
         }
-        public Transform Inverse()
-        {
-            Basis inv = basis.Transposed();
-            return new Transform(inv, inv.Xform(-origin));
-        }
-        public Transform Orthonormalized() { return new Transform(basis.Orthonormalized(), origin); }
         // Rotation about the parent's origin (rotates origin too).
         public Transform Rotated(Vector3 axis, float phi) { return new Transform(new Basis(axis, phi), Vector3.Zero) * this; }
         // Godot 3: translation in the local frame.
         public Transform Translated(Vector3 offset) { return new Transform(basis, origin + basis.Xform(offset)); }
-        public Transform Scaled(Vector3 scale) { return new Transform(basis.Scaled(scale), origin * scale); }
 
-        public bool IsEqualApprox(Transform o) { return basis.IsEqualApprox(o.basis) && origin.IsEqualApprox(o.origin); }
         public bool Equals(Transform o) { return basis == o.basis && origin == o.origin; }
         public override bool Equals(object obj) { return obj is Transform o && Equals(o); }
         public override int GetHashCode() { return HashCode.Combine(basis, origin); }

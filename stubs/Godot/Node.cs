@@ -45,10 +45,8 @@ namespace Godot
         public T GetChild<T>(int idx) where T : class => (T)(object)children[idx];
         public int GetIndex() => parent == null ? -1 : parent.children.IndexOf(this);
         public void AddToGroup(string group, bool persistent = false) => groups.Add(group);
-        public bool IsInGroup(string group) => groups.Contains(group);
         public void SetProcess(bool enable) => processing = enable;
         public void SetPhysicsProcess(bool enable) => physicsProcessing = enable;
-        public bool IsProcessing() => processing;
         public bool IsPhysicsProcessing() => physicsProcessing;
 
         internal void MakeUniqueName(Node child)
@@ -117,8 +115,6 @@ namespace Godot
         public Node GetNode(NodePath path) => Resolve<Node>(path, true);
         public T GetNode<T>(NodePath path) where T : class => Resolve<T>(path, true);
         public Node GetNodeOrNull(NodePath path) => Resolve<Node>(path, false);
-        public T GetNodeOrNull<T>(NodePath path) where T : class => Resolve<T>(path, false) as T;
-        public bool HasNode(NodePath path) => Resolve<Node>(path, false) != null;
 
         /// <summary>
         /// Follows an "a/b" path; where a node is missing and make is set, a blank one is added in its
@@ -215,7 +211,6 @@ namespace Godot
         }
 
         public void Stop() { running = false; TimeLeft = 0; }
-        public bool IsStopped() => !running;
 
         internal override void _StubReady() { if (Autostart) Start(); }
 

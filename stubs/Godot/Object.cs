@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 
 namespace Godot
 {
-    public enum Error { Ok = 0, Failed = 1, Unavailable = 2, InvalidParameter = 31, FileNotFound = 7, CantOpen = 12, ParseError = 43 }
+    public enum Error { Ok = 0, FileNotFound = 7, CantOpen = 12, InvalidParameter = 31 }
     public enum PropertyHint { None = 0, Range = 1, Enum = 3 }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
@@ -21,7 +21,7 @@ namespace Godot
     [AttributeUsage(AttributeTargets.Delegate)]
     public class SignalAttribute : Attribute { }
 
-    public class Object : IDisposable
+    public class Object
     {
         static ulong lastId;
         readonly ulong id = ++lastId;
@@ -39,7 +39,6 @@ namespace Godot
         public ulong GetInstanceId() => id;
         public static bool IsInstanceValid(Object o) => o != null && !o.freed;
         public virtual void Free() { freed = true; }
-        public void Dispose() { freed = true; }
 
         public Error Connect(string signal, Object target, string method, Collections.Array binds = null, uint flags = 0)
         {

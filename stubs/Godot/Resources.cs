@@ -17,10 +17,8 @@ namespace Godot
     }
 
     public class Texture : Resource { }
-    public class StreamTexture : Texture { }
     public class Theme : Resource { }
     public class Mesh : Resource { }
-    public class ArrayMesh : Mesh { }
     public class Material : Resource { }
     public class SpatialMaterial : Material { }
 
@@ -28,14 +26,13 @@ namespace Godot
     {
         readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         public void SetShaderParam(string param, object value) => parameters[param] = value;
-        public object GetShaderParam(string param) => parameters.TryGetValue(param, out var v) ? v : null;
     }
 
     public class AudioStream : Resource
     {
         public virtual float GetLength() => 0;
     }
-    public class AudioStreamMP3 : AudioStream { public bool Loop { get; set; } }
+    public class AudioStreamMP3 : AudioStream { }
     public class AudioStreamOGGVorbis : AudioStream { public bool Loop { get; set; } = true; }
 
     public class PackedScene : Resource
@@ -104,27 +101,20 @@ namespace Godot
             r.ResourcePath = path;
             return cache[path] = r;
         }
-
-        public static bool Exists(string path, string typeHint = "") => true;
     }
 
     public static class GD
     {
-        static Random random = new Random();
+        static readonly Random random = new Random();
 
         public static T Load<T>(string path) where T : Resource => ResourceLoader.Load<T>(path);
         public static Resource Load(string path) => ResourceLoader.Load(path);
 
         public static void Print(params object[] what) => Console.WriteLine(Str(what));
-        public static void PrintErr(params object[] what) => Console.Error.WriteLine(Str(what));
-        public static void PushError(string message) => Console.Error.WriteLine("ERROR: " + message);
 
         public static string Str(params object[] what) =>
             string.Concat(what.Select(w => w is IFormattable f ? f.ToString(null, CultureInfo.InvariantCulture) : w?.ToString() ?? "Null"));
 
         public static float Randf() => (float)random.NextDouble();
-        public static uint Randi() => (uint)random.Next();
-        public static void Randomize() => random = new Random();
-        public static void Seed(ulong seed) => random = new Random((int)seed);
     }
 }

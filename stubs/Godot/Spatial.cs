@@ -56,10 +56,6 @@ namespace Godot
             else toplevel = enable;
         }
 
-        public bool IsSetAsToplevel() => toplevel;
-        public void Hide() => Visible = false;
-        public void Show() => Visible = true;
-        public bool IsVisibleInTree() => Visible && (GetParent() as Spatial)?.IsVisibleInTree() != false;
     }
 
     public class Camera : Spatial { }
@@ -76,10 +72,7 @@ namespace Godot
         public Transform GetBoneCustomPose(int boneIdx) => customPoses.TryGetValue(boneIdx, out var t) ? t : Transform.Identity;
     }
 
-    public class VisualInstance : Spatial { }
-    public class GeometryInstance : VisualInstance { }
-
-    public class MeshInstance : GeometryInstance
+    public class MeshInstance : Spatial
     {
         readonly Dictionary<int, Material> surfaceMaterials = new Dictionary<int, Material>();
         public Mesh Mesh { get; set; }
@@ -88,14 +81,10 @@ namespace Godot
         internal override void _StubBlank() => SetSurfaceMaterial(0, new ShaderMaterial());
     }
 
-    public class CollisionObject : Spatial { }
-
     /// <summary>Its "area_entered" and "body_entered" come from the host, which does the physics engine's part.</summary>
-    public class Area : CollisionObject { }
+    public class Area : Spatial { }
 
-    public class PhysicsBody : CollisionObject { }
-
-    public class RigidBody : PhysicsBody
+    public class RigidBody : Spatial
     {
         public bool Sleeping { get; set; }
         public Vector3 AppliedForce { get; set; }
