@@ -1,14 +1,15 @@
 // Starts the game in the host and reads typed commands from standard input, one a line; the end of
-// input closes the game as closing its window would.
+// input closes the game as closing its window would. With --no-admob the AdMob plugin is left out,
+// as in a build without it.
 using System;
 using System.Globalization;
 using Godot;
 
 public static class Program
 {
-    public static int Main()
+    public static int Main(string[] args)
     {
-        var host = Host.Start();
+        var host = Host.Start(adMob: Array.IndexOf(args, "--no-admob") < 0);
         string line;
         while (!host.Closed && (line = Console.ReadLine()) != null)
         {
