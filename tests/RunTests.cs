@@ -138,8 +138,10 @@ public class RunTests : GameTest
         WaitFor(() => Game.rocketSpawner.SpawnCount > 0, 6);
         var rocket = First<Rocket>();
         float y = rocket.Translation.y;
-        host.Frame();
-        Assert.True(rocket.Translation.y > y);
+        bool up = y < 8; // the player is at the ceiling: the rocket follows it there, or down to the floor
+        if (!up) host.Release();
+        host.Wait(2);
+        Assert.True(up ? rocket.Translation.y > y : rocket.Translation.y < y);
 
         WaitFor(() => Game.droneSpawner.SpawnCount > 0, 6);
     }
