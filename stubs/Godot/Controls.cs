@@ -142,7 +142,7 @@ namespace Godot
         public void Seek(float seconds, bool update = false) => CurrentAnimationPosition = seconds;
     }
 
-    /// <summary>Plays no sound: the playback position runs with the frames, and "finished" comes at the stream's length.</summary>
+    /// <summary>Plays no sound: the playback position runs with the frames. Blank streams have no length, so none finishes.</summary>
     public class AudioStreamPlayer : Node
     {
         float position;
@@ -166,9 +166,6 @@ namespace Godot
         {
             if (!playing || StreamPaused) return;
             position += delta * PitchScale;
-            if (Stream == null || Stream.GetLength() <= 0 || position < Stream.GetLength()) return;
-            playing = false;
-            EmitSignal("finished");
         }
 
         internal override void _StubBlank() => Stream = new AudioStreamOGGVorbis();

@@ -118,13 +118,12 @@ namespace Godot
 
         /// <summary>
         /// Follows an "a/b" path; where a node is missing and make is set, a blank one is added in its
-        /// place, as the scene would have held it: the last as a T (a plain Node untyped), those on the
-        /// way named after an engine class as that class, else as the family of T (Spatial, Control).
+        /// place, as the scene would have held it: the last as a T; one that is untyped or on the way as
+        /// the engine class it is named after, else as a Node of T's family (Spatial, Control).
         /// </summary>
         T Resolve<T>(string path, bool make) where T : class
         {
             Node n = this;
-            if (path.StartsWith("/")) { n = tree?.Root; path = path.Substring(1); if (n != null && path.StartsWith("root")) path = path.Substring(4).TrimStart('/'); }
             var parts = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < parts.Length && n != null; i++)
             {
@@ -197,10 +196,9 @@ namespace Godot
     public class Timer : Node
     {
         public float WaitTime { get; set; } = 1;
-        public bool OneShot { get; set; }
         public bool Autostart { get; set; }
         public bool Paused { get; set; }
-        public float TimeLeft { get; private set; }
+        float TimeLeft;
         bool running;
 
         public void Start(float timeSec = -1)
@@ -219,7 +217,7 @@ namespace Godot
             if (!running || Paused) return;
             TimeLeft -= delta;
             if (TimeLeft > 0) return;
-            if (OneShot) Stop(); else TimeLeft += WaitTime;
+            TimeLeft += WaitTime;
             EmitSignal("timeout");
         }
     }
@@ -234,7 +232,7 @@ namespace Godot
         internal static SceneTree Current;
         public Viewport Root { get; } = new Viewport();
         public Node CurrentScene { get; private set; }
-        public bool Quitting { get; private set; }
+        bool quitting;
         readonly List<Node> deleteQueue = new List<Node>();
         readonly List<SceneTreeTimer> timers = new List<SceneTreeTimer>();
         internal readonly Queue<InputEvent> inputQueue = new Queue<InputEvent>();
@@ -258,7 +256,7 @@ namespace Godot
 
         public Error ChangeScene(string path) { nextScene = path; return Error.Ok; }
         public Error ReloadCurrentScene() => ChangeScene(CurrentScene?.Filename);
-        public void Quit(int exitCode = -1) => Quitting = true;
+        public void Quit(int exitCode = -1) => quitting = true;
 
         internal void QueueDelete(Node n) { if (!deleteQueue.Contains(n)) deleteQueue.Add(n); }
 
@@ -295,7 +293,7 @@ namespace Godot
                 deleteQueue.RemoveAt(0);
                 if (IsInstanceValid(n)) n.Free();
             }
-            if (!Quitting) return false;
+            if (!quitting) return false;
             for (int i = Root.children.Count - 1; i >= 0; i--) Root.RemoveChild(Root.children[i]);
             return true;
         }

@@ -28,10 +28,7 @@ namespace Godot
         public void SetShaderParam(string param, object value) => parameters[param] = value;
     }
 
-    public class AudioStream : Resource
-    {
-        public virtual float GetLength() => 0;
-    }
+    public class AudioStream : Resource { }
     public class AudioStreamMP3 : AudioStream { }
     public class AudioStreamOGGVorbis : AudioStream { public bool Loop { get; set; } = true; }
 
