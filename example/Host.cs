@@ -153,12 +153,10 @@ public class Host
         var node = Find<Node>(path);
         var parts = new List<string> { node.GetType().Name };
         if (node is CanvasItem c) parts.Add((c.Visible ? "visible" : "hidden") + (c.Modulate.a < 1 ? " alpha " + GD.Str(Math.Round(c.Modulate.a, 2)) : ""));
-        if (node is Spatial s) parts.Add(s.Visible ? "visible" : "hidden");
+        if (node is Spatial s) parts.Add((s.Visible ? "visible" : "hidden") + ", translation " + GD.Str(s.Translation));
         if (node is Label l) parts.Add($"text \"{l.Text}\"");
         if (node is Button b) parts.Add($"text \"{b.Text}\"");
-        if (node is BaseButton bb && bb.Pressed) parts.Add("pressed");
-        if (node is BaseButton bd && bd.Disabled) parts.Add("disabled");
-        if (node is Spatial sp) parts.Add("translation " + GD.Str(sp.Translation));
+        if (node is BaseButton bb) parts.AddRange(new[] { bb.Pressed ? "pressed" : null, bb.Disabled ? "disabled" : null }.Where(x => x != null));
         if (node is ScrollContainer sc) parts.Add("scrolled " + sc.ScrollVertical);
         if (node is AnimationPlayer a) parts.Add($"animation \"{a.CurrentAnimation}\"");
         if (node is AudioStreamPlayer p)

@@ -114,7 +114,7 @@ namespace Godot
             {
                 if (flags == ModeFlags.Read && !System.IO.File.Exists(real)) return Error.FileNotFound;
                 if (flags != ModeFlags.Read) Directory.CreateDirectory(Path.GetDirectoryName(real));
-                stream = new FileStream(real, flags == ModeFlags.Read ? FileMode.Open : flags == ModeFlags.ReadWrite ? FileMode.Open : FileMode.Create,
+                stream = new FileStream(real, flags == ModeFlags.Write || flags == ModeFlags.WriteRead ? FileMode.Create : FileMode.Open,
                     flags == ModeFlags.Read ? FileAccess.Read : FileAccess.ReadWrite);
                 return Error.Ok;
             }

@@ -13,7 +13,6 @@ namespace Godot
         string name = "";
         Node parent;
         internal readonly List<Node> children = new List<Node>();
-        readonly HashSet<string> groups = new HashSet<string>();
         internal SceneTree tree;
         bool readied;
         internal bool processing = true, physicsProcessing = true;
@@ -44,7 +43,8 @@ namespace Godot
         public Node GetChild(int idx) => children[idx];
         public T GetChild<T>(int idx) where T : class => (T)(object)children[idx];
         public int GetIndex() => parent == null ? -1 : parent.children.IndexOf(this);
-        public void AddToGroup(string group, bool persistent = false) => groups.Add(group);
+        /// <summary>No script reads groups back, so none are kept.</summary>
+        public void AddToGroup(string group, bool persistent = false) { }
         public void SetProcess(bool enable) => processing = enable;
         public void SetPhysicsProcess(bool enable) => physicsProcessing = enable;
         public bool IsPhysicsProcessing() => physicsProcessing;
