@@ -48,7 +48,7 @@ public class Crewmate : Droppable
 			}
 		}
 
-		animationPlayer.PlaybackSpeed = Game.getGameSpeed();
+		animationPlayer.PlaybackSpeed = currentState == State.PANIC ? 1.5f : Game.getGameSpeed();
 
 		// The base tick runs before the crew's own walking step, so the despawn check uses the
 		// scrolled position.

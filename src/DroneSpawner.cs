@@ -25,13 +25,12 @@ public class DroneSpawner : Spawner
 			void spawnRockets(int times){//spans *times rockets
 				EnemyDrone.YPOS = new float[times];
 				EnemyDrone.YPOS[0] = RandY();
-				// The spacing retry only runs for exactly two drones, so with three the third
-				// position is left at its default.
-				if(EnemyDrone.YPOS.Length == 2){
+				// Every later drone draws its own height, kept 2.5 from the first and the one before it.
+				for(int d=1; d<times; d++){
 					// After 20 tries the last draw is kept even if it is closer than 2.5.
 					for(int i=0; i<20; i++){ //limit to twenty attempts
-						EnemyDrone.YPOS[1] = RandY();
-						if(Mathf.Abs(EnemyDrone.YPOS[1] - EnemyDrone.YPOS[0]) >= 2.5f){
+						EnemyDrone.YPOS[d] = RandY();
+						if(Mathf.Abs(EnemyDrone.YPOS[d] - EnemyDrone.YPOS[0]) >= 2.5f && Mathf.Abs(EnemyDrone.YPOS[d] - EnemyDrone.YPOS[d-1]) >= 2.5f){
 							break;
 						}
 					}

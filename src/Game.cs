@@ -107,7 +107,7 @@ public class Game : Godot.Node{
         if(PAUSE){ return; }
 
         //Time and stuff
-        frame = (frame + 1) % 30;
+        frame = (frame + 1) % 58;
         _time += delta; 
 
         if(frame % 58 == 0){

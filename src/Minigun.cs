@@ -26,7 +26,7 @@ public class Minigun : GenericJetpack {
 
         spinSpeed = Mathf.Lerp(spinSpeed, (MOUSE_PRESSED)?0.3f:0f, 0.1f);
         skel.SetBoneCustomPose (2, skel.GetBoneCustomPose (2).Rotated(Vector3.Up, -spinSpeed));
-        skel.SetBoneCustomPose (4, skel.GetBoneCustomPose (3).Rotated(Vector3.Up, spinSpeed));
+        skel.SetBoneCustomPose (4, skel.GetBoneCustomPose (4).Rotated(Vector3.Up, spinSpeed));
 
         // Fires every second frame while held, with a muzzle flash and random recoil tilt.
         if (MOUSE_PRESSED && Game.getFrame()%2==0) {

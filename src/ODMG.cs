@@ -162,7 +162,7 @@ public class ODMG : Jetpack
         
         // Wraps the rotation after a full turn so the nearest-upright choice above stays valid.
         if(playerRig.Rotation.z > 6.28f){
-            playerRig.Rotation = Vector3.One * (playerRig.Rotation.z - 6.28f);
+            playerRig.Rotation -= Vector3.Back * 6.28f;
         }
         playerRig.Rotation += Vector3.Back * rot_vel;
 

@@ -34,7 +34,7 @@ public class Player : Spatial
     /// An unknown choice raises a fatal error and leaves the current jetpack in place.
     /// </summary>
     public void setJetpack(string choice, bool setDefault = false){
-        Node j = new Node();
+        Node j;
         switch(choice){
 
             case "Default":

@@ -32,9 +32,9 @@ public class admob : Node
 	[Export(PropertyHint.None, "")] public bool is_real
 	{
 		get { return _is_real; }
-		// Setting this from the inspector or code re-runs init, so the plugin is re-initialised
-		// and its signals are connected again each time.
-		set { _is_real = value; init(); }
+		// Setting this in the tree re-runs init, so the plugin is re-initialised and its signals
+		// are connected again; a value the scene sets before _EnterTree only waits for its init.
+		set { _is_real = value; if (IsInsideTree()) init(); }
 	}
 
 	private Godot.Object _admob_singleton;

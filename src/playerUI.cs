@@ -71,6 +71,12 @@ public class playerUI : Control
 	public override void _ExitTree()
 	{
 
+		// The labels may be up to three frames old, so they are brought up to date first; while the
+		// end screen has stopped this overlay, they hold its doubled coins and are kept.
+		if(IsPhysicsProcessing()){
+			meterLabel.Text = Convert.ToString((int)BackdropSpawner.Meters) + "m";
+			coinsLabel.Text = Convert.ToString(Coin.AccumulatedCoins);
+		}
 		//save coins to save file
 		if(Global.SaveFile.DATA.Contains("coins")){
 			// Coins add to the stored total, while distance below keeps only the larger of stored

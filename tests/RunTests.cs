@@ -147,6 +147,22 @@ public class RunTests : GameTest
     }
 
     [Fact]
+    public void AThirdDroneFliesInALaneOfItsOwn()
+    {
+        Start();
+        Play();
+        for (int i = 0; i < 200 && (i == 0 || EnemyDrone.YPOS.Length < 3); i++)
+        {
+            Game.killAll(drone: true);
+            host.Frame();
+            Game.droneSpawner._on_Timer_timeout();
+        }
+        host.Frame();
+        Assert.Equal(3, Game.droneSpawner.SpawnCount);
+        Assert.All(EnemyDrone.YPOS, y => Assert.InRange(y, 2f, 16f));
+    }
+
+    [Fact]
     public void ADeathStopsTheWorldAndShowsTheEndScreen()
     {
         Start();
