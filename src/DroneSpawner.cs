@@ -16,13 +16,13 @@ public class DroneSpawner : Spawner
 
     if(spawnHolder.GetChildCount() < 1){ //no drones yet
       //spawn two drone with random y coord and connecting x coord
-      int spawnThisManyRockets = Mathf.Min(Spawner.RAND(4,100,0.1f),2); //limit to 2 rockets per spawn interval
+      int spawnThisManyDrones = Mathf.Min(Spawner.RAND(4,100,0.1f),2); //limit to 2 drones per spawn interval
 			//down side, life becomes harder for player
 			if(GD.Randf() < 0.2f){
-				spawnThisManyRockets+=1;
+				spawnThisManyDrones+=1;
 			}
 
-			void spawnRockets(int times){//spans *times rockets
+			void spawnDrones(int times){//spawns *times drones
 				EnemyDrone.YPOS = new float[times];
 				EnemyDrone.YPOS[0] = RandY();
 				// Every later drone draws its own height, kept 2.5 from the first and the one before it.
@@ -41,7 +41,7 @@ public class DroneSpawner : Spawner
 				}
 			}
 
-			spawnRockets(spawnThisManyRockets);
+			spawnDrones(spawnThisManyDrones);
 
       timer.WaitTime = 7.0f + GD.Randf()*7.0f;
     }else {

@@ -13,7 +13,7 @@ public class EnemyDrone : Spawnee
 
 		private EnemyDrone parent;
 
-		float pauseAPms;
+		float pauseAPseconds;
 
 		Vector3 v101 = Vector3.Right + Vector3.Back;
 
@@ -29,8 +29,8 @@ public class EnemyDrone : Spawnee
 
 		//ticks the presentational aspects, using the provided additional droneRotation
 		public void Process(float delta, Vector2 droneRotation) {
-			pauseAPms = Mathf.Max(pauseAPms-delta, 0);
-			if(pauseAPms <= 0) animationPlayer.Advance(delta);
+			pauseAPseconds = Mathf.Max(pauseAPseconds-delta, 0);
+			if(pauseAPseconds <= 0) animationPlayer.Advance(delta);
 
 			skel.SetBoneCustomPose(2, Transform.Identity.Rotated(Vector3.Back, droneRotation.x));
 			skel.SetBoneCustomPose(3, Transform.Identity.Rotated(Vector3.Forward, droneRotation.x));
@@ -47,7 +47,7 @@ public class EnemyDrone : Spawnee
 			}
 		}
 
-		public void pauseAPfor(float delayMS) { pauseAPms = delayMS; }
+		public void pauseAPfor(float delay) { pauseAPseconds = delay; }
 	}
 
 	private Vector2 DroneRotation = new Vector2(0, 0);

@@ -25,11 +25,10 @@ public class Game : Godot.Node{
     }
     
     /// <summary>
-    /// Despite the name, this is counted in seconds, because _PhysicsProcess subtracts delta from
-    /// it.
+    /// Counted in seconds, because _PhysicsProcess subtracts delta from it.
     /// </summary>
-    private static float pauseMS = 0;
-    public static void pauseFor(float ms){ pauseMS = ms; }
+    private static float pauseSeconds = 0;
+    public static void pauseFor(float seconds){ pauseSeconds = seconds; }
 
 
     public static Game SELF{ get{return self;} }
@@ -101,9 +100,9 @@ public class Game : Godot.Node{
     public override void _PhysicsProcess(float delta)
     {
         //Pause
-        pauseMS = Mathf.Max(pauseMS-delta,0);
+        pauseSeconds = Mathf.Max(pauseSeconds-delta,0);
         // A timed pause stops every tick, the clock included, until it runs out.
-        if(pauseMS > 0){ return; }
+        if(pauseSeconds > 0){ return; }
         if(PAUSE){ return; }
 
         //Time and stuff

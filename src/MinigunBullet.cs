@@ -15,9 +15,9 @@ public class MinigunBullet : Droppable
 		RotationDegrees = new Vector3(0,0,-5+GD.Randf()*-15);
 		mesh = GetNode<MeshInstance>("MeshInstance");
 		mesh.Translation = new Vector3(0,0,8f*GD.Randf());
-		var BulletAFP = GetNode<AudioStreamPlayer>("shotsfx");
-		BulletAFP.PitchScale = 1.3f+GD.Randf()*0.2f;
-		BulletAFP.Play();
+		var shotSFX = GetNode<AudioStreamPlayer>("shotsfx");
+		shotSFX.PitchScale = 1.3f+GD.Randf()*0.2f;
+		shotSFX.Play();
 	}
 
 	public void queuefree () {

@@ -50,6 +50,6 @@ public class SoundMaster : Node
 
   public override void _PhysicsProcess(float delta){
     // Pauses the music while bus 2 is muted.
-    bgm.StreamPaused = AudioServer.IsBusMute(2); //if mic bus is mute, set music to pause
+    bgm.StreamPaused = AudioServer.IsBusMute(2); //if music bus is mute, set music to pause
   }
 }
