@@ -31,7 +31,7 @@ public class EndScreen : Control
         // Not awaited: it starts the delayed drop animation while the rest of setup goes on.
         playerRespawnAct();
         
-        ((DeadBody)Game.player_carcass).GetParent().GetNode("UI").SetPhysicsProcess(false);
+        Game.player_carcass.GetParent().GetNode("UI").SetPhysicsProcess(false);
         // Centres the panel, taking its scale into account.
         RectPosition = (GetViewport().Size*0.5f) - RectSize*RectScale*0.5f;
         GetNode<Godot.Label>("Panel/Metrics/Coins").Text = Convert.ToString(Coin.AccumulatedCoins);
@@ -125,7 +125,7 @@ public class EndScreen : Control
     public void adreward_x2coins(String currency,int ammount) {
         disableButtons();
 
-        Godot.Label visualCoinCountLabel  = ((DeadBody)(Game.player_carcass)).GetParent().GetNode<Godot.Label>("UI/Count/CoinCount");
+        Godot.Label visualCoinCountLabel  = Game.player_carcass.GetParent().GetNode<Godot.Label>("UI/Count/CoinCount");
         // Doubles the number on the in-game coin label, parsed as text; a label that is not an
         // integer makes Convert.ToInt32 throw.
         visualCoinCountLabel.Text = Convert.ToString( Convert.ToInt32(visualCoinCountLabel.Text)*2 );      
@@ -144,7 +144,7 @@ public class EndScreen : Control
     
     private void revivePlayer(){
         Player newPlayer = GD.Load<PackedScene>("res://scenes/Player/player.tscn").Instance<Player>();
-        ((DeadBody)Game.player_carcass).GetParent().AddChild(newPlayer);
+        Game.player_carcass.GetParent().AddChild(newPlayer);
 
         // The carcass reference is cleared before the new player is assigned, so code that checks
         // player_carcass never sees a freed node.

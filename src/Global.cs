@@ -44,7 +44,7 @@ public class Global : Node
     /// always does.
     /// </summary>
     public static float randRatio(float ratio) { return GD.Randf() < ratio ? 1 : 0; }
-    public static bool randRatio_bool(float ratio) { return GD.Randf() < ratio ? true : false; }
+    public static bool randRatio_bool(float ratio) { return GD.Randf() < ratio; }
     /// <summary>
     /// The max bound is exclusive, so int.MaxValue itself never comes back.
     /// </summary>

@@ -39,7 +39,7 @@ public class Rocket : Spawnee
 		if(Game.player == null) return;
 
 		//position
-		Translation = new Vector3(0, Mathf.MoveToward(Translation.y, Mathf.Clamp(Game.player.VPOS, 2, 15), (float)delta*followSpeed), 0);
+		Translation = new Vector3(0, Mathf.MoveToward(Translation.y, Mathf.Clamp(Game.player.VPOS, 2, 15), delta*followSpeed), 0);
 	}
 
 	protected override void onPlayerHit() {

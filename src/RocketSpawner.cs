@@ -19,7 +19,7 @@ public class RocketSpawner : Spawner
     // A new burst of at least 3 rockets is rolled only after the previous burst has emptied.
     if(queuedRockets<=0){//no rocket queued, get a new queue
 			rocketInstances  = Mathf.Max(Spawner.RAND(7,100,Game.getGameSpeed()/Game.MAX_GAMESPEED),3);
-			queuedRockets = (int)rocketInstances;
+			queuedRockets = rocketInstances;
     }
     spawn();
     queuedRockets--;

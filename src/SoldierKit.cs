@@ -42,7 +42,7 @@ public class SoldierKit : Jetpack
 		cooldown = Max(cooldown - delta,0);
 		// The shot fires a few frames after the click, when the counter reaches 0, which gives the
 		// animation time to start. It then rests at -1.
-		rockettimer = (int) Max(-1,rockettimer - 1);
+		rockettimer = Max(-1,rockettimer - 1);
 
 		if(!MOUSE_PRESSED && rockettimer==0){
 			// The kick is stronger the lower the player is. At v_pos -1 with delta 1/60 it is
