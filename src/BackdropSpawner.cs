@@ -35,7 +35,7 @@ public class BackdropSpawner : Node
 		earthMesh = GetNode<MeshInstance>("Earth/Earth");
 		earthMesh.RotationDegrees = Vector3.Up*GD.Randf()*360;
 
-		for(byte i=0; i<3; i++){
+		for(byte i=0; i<meshI.Length; i++){
 			meshI[i].Mesh = PRELOADS.MESH[1];//first steel room
 			meshI[i].SetSurfaceMaterial(0,PRELOADS.MATERIAL[0]);
 		}
@@ -60,7 +60,7 @@ public class BackdropSpawner : Node
 		}
 
 		//all the rooms available
-		var randomRoom = (byte)Global.TrueRand(1, 4);
+		var randomRoom = Global.TrueRand(1, PRELOADS.MESH.Length);
 		meshI[2].Mesh = PRELOADS.MESH[randomRoom]; //set .Mesh
 		meshI[2].SetSurfaceMaterial(0, PRELOADS.MATERIAL[randomRoom]);
 	}

@@ -91,8 +91,8 @@ public class PlayerAnimationPlayer : AnimationPlayer
         if ( Game.player != null && !Game.player.IS_ON_FLOOR){
             return;
         }
-        // Picks one of the 4 steps. This assumes TrueRand's upper bound is exclusive.
-        int choice = Global.TrueRand(0, 4);
+        // Picks one of the steps. This assumes TrueRand's upper bound is exclusive.
+        int choice = Global.TrueRand(0, stepSFX.Length);
         stepSFX[choice].Playing = true;
     }
 }

@@ -60,35 +60,35 @@ public class Settings : Panel
     public void settings_set_FPS(int idx){
         // Index 0 gives 30 FPS, and any other index gives 60.
         Engine.TargetFps = (idx == 0) ? 30 : 60;
-        saveKey("Settings_FPS", idx);
+        saveKey(Global.SaveFile.DefaultKeys.settingsFPS, idx);
     }
     
     public void settings_set_VSYNC(bool b){
         OS.VsyncEnabled = b;
-        saveKey("Settings_VSYNC", b);
+        saveKey(Global.SaveFile.DefaultKeys.settingsVSYNC, b);
     }
 
     public void settings_set_MSAA(int idx){
         // The option index is cast straight to the Viewport MSAA enum, so the list order must
         // match that enum.
         GetViewport().Msaa = (Godot.Viewport.MSAA)idx;
-        saveKey("Settings_MSAA", idx);
+        saveKey(Global.SaveFile.DefaultKeys.settingsMSAA, idx);
     }
 
     public void settings_set_FXAA(bool b){
         GetViewport().Fxaa = b;
-        saveKey("Settings_FXAA", b);
+        saveKey(Global.SaveFile.DefaultKeys.settingsFXAA, b);
     }
     
     public void settings_set_SFX(bool b){
         // Buses: 1 is sound effects, 2 is music, and the toggles hold the unmuted state.
         AudioServer.SetBusMute(1,!b);
-        saveKey("Settings_SFX", b);
+        saveKey(Global.SaveFile.DefaultKeys.settingsSFX, b);
     }
     
     public void settings_set_BGM(bool b){
         AudioServer.SetBusMute(2,!b);
-        saveKey("Settings_Music", b);
+        saveKey(Global.SaveFile.DefaultKeys.settingsBGM, b);
     }
 
 }

@@ -108,7 +108,7 @@ public abstract class Shop : Panel {
             buyBtn.Disabled = 
                 (
                     buyBtn.Text == "BUY" && 
-                    (!SaveFile.DATA.Contains("coins") || Convert.ToInt32(SaveFile.DATA["coins"]) < PRICE )
+                    (!SaveFile.DATA.Contains(SaveFile.DefaultKeys.coins) || Convert.ToInt32(SaveFile.DATA[SaveFile.DefaultKeys.coins]) < PRICE )
                 ) || buyBtn.Text == "EQUIPPED"
             ;
 
@@ -145,7 +145,7 @@ public abstract class Shop : Panel {
         updateCoinsLabel();
     }
 
-    private void updateCoinsLabel() => GetNode<Label>("Details/Coins/Label").Text = SaveFile.DATA.Contains("coins") ? Convert.ToString(SaveFile.DATA["coins"]) : "0";
+    private void updateCoinsLabel() => GetNode<Label>("Details/Coins/Label").Text = SaveFile.DATA.Contains(SaveFile.DefaultKeys.coins) ? Convert.ToString(SaveFile.DATA[SaveFile.DefaultKeys.coins]) : "0";
 
     protected void addItem(string name, int price, string iconPath) {
         ShopItem i = new ShopItem(name, price, iconPath);
@@ -156,9 +156,9 @@ public abstract class Shop : Panel {
     private void popup_executePurchase(string name, int price) {
         // Only reached from the confirm popup for a positive price; a missing "coins" key here
         // throws.
-        int coins = Convert.ToInt32(SaveFile.DATA["coins"]);
+        int coins = Convert.ToInt32(SaveFile.DATA[SaveFile.DefaultKeys.coins]);
         if ( coins >= price) {
-            SaveFile.DATA["coins"] = Convert.ToString(coins-price);
+            SaveFile.DATA[SaveFile.DefaultKeys.coins] = Convert.ToString(coins-price);
             // Add throws if the name is already a key, so this must run only for unowned items.
             SaveFile.DATA.Add(name,"0");
             // Passing price 0 equips the new item at once and refreshes every row.

@@ -36,8 +36,7 @@ public class SoundMaster : Node
 
 	public void nextMusic(){
     GD.Print("loading next music");
-		// The modulus must match the length of tracks.
-		trackidx = (trackidx + 1) %3;//3 tracks available
+		trackidx = (trackidx + 1) % tracks.Length;
 		currentTrack = tracks[trackidx];
 		bgm.Stream = currentTrack;
 		bgm.Playing = true;

@@ -78,20 +78,20 @@ public class playerUI : Control
 			coinsLabel.Text = Convert.ToString(Coin.AccumulatedCoins);
 		}
 		//save coins to save file
-		if(Global.SaveFile.DATA.Contains("coins")){
+		if(Global.SaveFile.DATA.Contains(Global.SaveFile.DefaultKeys.coins)){
 			// Coins add to the stored total, while distance below keeps only the larger of stored
 			// and new.
-			Global.SaveFile.DATA["coins"] = Convert.ToString(Convert.ToInt32(Global.SaveFile.DATA["coins"]) + Convert.ToInt32(coinsLabel.Text));
+			Global.SaveFile.DATA[Global.SaveFile.DefaultKeys.coins] = Convert.ToString(Convert.ToInt32(Global.SaveFile.DATA[Global.SaveFile.DefaultKeys.coins]) + Convert.ToInt32(coinsLabel.Text));
 		}else {
-			Global.SaveFile.DATA.Add("coins",coinsLabel.Text);
+			Global.SaveFile.DATA.Add(Global.SaveFile.DefaultKeys.coins,coinsLabel.Text);
 		}
 		//save meters to save file
-		if(!Global.SaveFile.DATA.Contains("max_meters_travelled")){
-			Global.SaveFile.DATA.Add("max_meters_travelled",meterLabel.Text.Replace("m",""));
+		if(!Global.SaveFile.DATA.Contains(Global.SaveFile.DefaultKeys.max_meters_travelled)){
+			Global.SaveFile.DATA.Add(Global.SaveFile.DefaultKeys.max_meters_travelled,meterLabel.Text.Replace("m",""));
 		}else { //if Contains meter already
-			var meter_data = Convert.ToInt32(Global.SaveFile.DATA["max_meters_travelled"]);
+			var meter_data = Convert.ToInt32(Global.SaveFile.DATA[Global.SaveFile.DefaultKeys.max_meters_travelled]);
 			var meter_new = Convert.ToInt32(meterLabel.Text.Replace("m",""));
-			Global.SaveFile.DATA["max_meters_travelled"] = Convert.ToString(Math.Max(meter_data,meter_new));
+			Global.SaveFile.DATA[Global.SaveFile.DefaultKeys.max_meters_travelled] = Convert.ToString(Math.Max(meter_data,meter_new));
 		}
 		Global.SaveFile.Save();
 	}
